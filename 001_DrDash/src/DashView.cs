@@ -199,7 +199,7 @@ namespace DrDash
                 drawObjectList(model.diamonds, diamondTexture);
 
                 drawObjectList(model.explosions, explodeTexture);
-                drawObjectList(model.dexplosions, explodeTexture);
+                drawObjectList(model.dexplosions, explodeDiamondTexture);
 
                 draw(exitTexture, model.exit);
 

@@ -1,0 +1,4 @@
+namespace DrDash
+{
+    enum Sound { Dirt, Slide, Boulder, Diamond, Point, Explode }
+}
