@@ -81,7 +81,10 @@ namespace DrDash.Tests
         {
             DashModel model = play("WWWWWWWWW\nWrwwrWXPW\nW ww WWWW\nW ww W\nWBwwqW\nWWWWWW");
             int wallos = model.wallos.Count;
-            ticks(model, 10);
+            ticks(model, 2);
+            Assert.Equal(6, model.dexplosions.Count(e => e.position.X < 3));
+            Assert.Equal(6, model.explosions.Count(e => e.position.X > 2));
+            ticks(model, 8);
             Assert.Empty(model.fireflies.Concat(model.butterflies).Concat(model.explosions).Concat(model.dexplosions));
             Assert.Equal(6, model.diamonds.Count);
             Assert.Equal(wallos, model.wallos.Count);
