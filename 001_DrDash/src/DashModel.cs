@@ -109,8 +109,9 @@ namespace DrDash
                     masked[x, y] = true;
                     covered.Add(p);
                     char c = x < rows[y].Length ? rows[y][x] : ' ';
-                    if (kinds.IndexOf(c) >= 0)
-                        add(lists[kinds.IndexOf(c)], p).direction = Direction.Left;
+                    int kind = kinds.IndexOf(c);
+                    if (kind >= 0)
+                        add(lists[kind], p).direction = Direction.Left;
                     else if (c == 'X')
                         dash = add(null, p);
                     else if (c == 'P')
