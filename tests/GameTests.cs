@@ -66,6 +66,13 @@ namespace DrDash.Tests
             run(16);
             Assert.NotEqual(rocks, model.rocks.Select(o => o.position));
             Assert.NotEqual(firefly, model.fireflies[0].position);
+
+            // An explosion that leaves diamonds is drawn with its own sprite.
+            model.dexplosions.Add(new DObject(model.dash.position + new Point(1, 0), model.dexplosions));
+            run(1);
+            Color[] pixels = new Color[960 * 624];
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            Assert.Contains(new Color(180, 250, 250), pixels);
         }
 
         [Fact]
