@@ -24,6 +24,13 @@ namespace DrDash.Tests
             run(1);
         }
 
+        private static Color[] screen()
+        {
+            Color[] pixels = new Color[960 * 624];
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            return pixels;
+        }
+
         private static void play(Keys key)
         {
             run(1);
@@ -39,9 +46,7 @@ namespace DrDash.Tests
             run(1);
             model.endGame();
             run(1);
-            Color[] pixels = new Color[960 * 624];
-            game.GraphicsDevice.GetBackBufferData(pixels);
-            Assert.Contains(pixels, p => p != Color.Black);
+            Assert.Contains(screen(), p => p != Color.Black);
             Assert.Equal(model.splashMode, model.gameMode);
         }
 
@@ -70,9 +75,7 @@ namespace DrDash.Tests
             // An explosion that leaves diamonds is drawn with its own sprite.
             model.dexplosions.Add(new DObject(model.dash.position + new Point(1, 0), model.dexplosions));
             run(1);
-            Color[] pixels = new Color[960 * 624];
-            game.GraphicsDevice.GetBackBufferData(pixels);
-            Assert.Contains(new Color(180, 250, 250), pixels);
+            Assert.Contains(new Color(180, 250, 250), screen());
         }
 
         [Fact]
