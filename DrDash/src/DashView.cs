@@ -128,9 +128,9 @@ namespace DrDash
             fps = (float)(1 / gameTime.ElapsedGameTime.TotalSeconds);
         }
 
-        public void setUpdateTime(long updateTime0)
+        public void setUpdateTime(long updateTime)
         {
-            updateTime = updateTime0;
+            this.updateTime = updateTime;
         }
 
         public override void update(bool debug)
@@ -345,11 +345,11 @@ namespace DrDash
         /// 1: g=25 gives (0.5,1,0), g=75 gives (1,0.5,0), and g&gt;=100 gives pure red. Negative
         /// costs are not raised to 0.
         /// </summary>
-        private Color getColorRange(float f0)
+        private Color getColorRange(float cost)
         {
             float red = 0, green = 0, blue = 0;
             float max = 100.0f;
-            float f = f0 / max;
+            float f = cost / max;
 
             if (f > 1)
                 f = 1;
